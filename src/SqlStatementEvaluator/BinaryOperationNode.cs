@@ -1,0 +1,83 @@
+using System;
+
+namespace Silverlight.SqlStatementEvaluator
+{
+   /// <summary>
+   /// Takes two operands through Append, left first, then right.
+   /// </summary>
+   internal class BinaryOperationNode : ExpressionTreeNode
+   {
+      #region Public properties
+      public override bool AllLeafsAreAppended
+      {
+	      get { return base.AllLeafsAreAppended;}
+      }
+      #endregion Public properties
+
+      #region Public properties
+      public ExpressionTreeNode LeftChild
+      {
+         get { return (_leftChild); }
+      }
+      #endregion Public properties
+
+      #region Public properties
+      public ExpressionTreeNode RightChild
+      {
+         get { return (_rightChild); }
+      }
+      #endregion Public properties
+
+      #region Public methods
+      public override void Append(ExpressionTreeNode expressionTreeNode)
+      {
+         if (_leftChild == null)
+         {
+            _leftChild = expressionTreeNode;
+            return;
+         }
+
+         // A NOT left child still lacking its operand takes the next node, e.g. in "NOT a = 1 AND
+         // b = 2".
+         if (_leftChild is NotNode)
+         {
+            if (!_leftChild.AllLeafsAreAppended)
+            {
+               _leftChild.Append(expressionTreeNode);
+               return;
+            }
+         }
+
+         if (_rightChild == null)
+         {
+            _rightChild = expressionTreeNode;
+            // A NOT right child leaves this node incomplete until the NOT gets its operand.
+            if (!(_rightChild is NotNode))
+            {
+               AllLeafsAreAppended = true;
+            }
+            return;
+         }
+
+         if (_rightChild is NotNode)
+         {
+            if (!_rightChild.AllLeafsAreAppended)
+            {
+               _rightChild.Append(expressionTreeNode);
+               AllLeafsAreAppended = true;
+               return;
+            }
+         }
+
+         // Reached when both operand slots are already filled.
+         throw new InvalidOperationException("Binary operation can have only two child nodes");
+      }
+      #endregion Public methods
+
+      #region Private fields
+      private ExpressionTreeNode _leftChild;
+
+      private ExpressionTreeNode _rightChild;
+      #endregion Private fields
+   }
+}
