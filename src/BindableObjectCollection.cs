@@ -51,9 +51,10 @@ namespace Silverlight
         /// </summary>
         public void Delete()
         {
-            // Marking and removing happen in separate passes. Removing by index inside this loop
-            // would skip the entry that shifts into slot i.
-            for (int i = 0; i < this.Count; i++)
+            // Walked backwards: an object whose row is new leaves the list at once through
+            // RemoveFromCollection, and only the slots already passed shift. The others are
+            // removed in the second pass.
+            for (int i = this.Count - 1; i >= 0; i--)
             {
                 BindableObject bindableObject = (BindableObject)this[i];
                 if (bindableObject.GetSelected())

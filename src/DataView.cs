@@ -77,6 +77,9 @@ namespace Silverlight
             }
             _table = table;
             _relations = relations;
+            // The table's rows keep their handlers; the view's own Rows loses them when Sorter
+            // puts rows back.
+            _table.Rows.PropertyChanged += DataRowCollection_PropertyChanged;
         }
 
         /// <summary>
@@ -344,6 +347,11 @@ namespace Silverlight
             Where();
         }
         #endregion Where
+        void DataRowCollection_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // The table's rows pass on only error changes, such as HasErrors.
+            RecalculateErrors();
+        }
         /// <summary>
         /// The new row goes into _table, not _rows. It shows in the grid but is missing from Rows
         /// until From() and Where() run again.
