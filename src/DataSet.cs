@@ -905,8 +905,8 @@ namespace Silverlight
             _schema = dataElement;
             // Everything loaded counts as unchanged.
             AcceptChanges();
-            // Runs after AcceptChanges, and accepts each merged field itself, so merged rows do
-            // not show as changes.
+            // Runs after AcceptChanges, and accepts each merged row itself once it is added, so
+            // merged rows do not show as changes.
             NormilizeDataSet();
         }
         public static DataTable CreateUseCaseDataTable()
@@ -963,6 +963,7 @@ namespace Silverlight
                             dataRow.ItemArray[k].AcceptChanges();
                         }
                         originalTable.Rows.Add(dataRow);
+                        dataRow.AcceptChanges();
                     }
                 }
             }
