@@ -4,8 +4,8 @@ using System.Globalization;
 namespace Silverlight.Tests
 {
     /// <summary>
-    /// A shop as a client page builds it: orders and their lines, related by order id, with all
-    /// changes accepted.
+    /// A shop as a client page builds it, under the invariant culture: orders and their lines,
+    /// related by order id, with all changes accepted.
     /// </summary>
     internal static class Sample
     {
