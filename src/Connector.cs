@@ -31,12 +31,14 @@ namespace Silverlight
                 throw new ArgumentNullException("dataRow");
             }
 
+            // TypeId builds and hashes the table and column names, so it is read once.
+            string typeId = dataRow.TypeId;
             Type type;
 
-            if (!_types.TryGetValue(dataRow.TypeId, out type))
+            if (!_types.TryGetValue(typeId, out type))
             {
-                type = CreateType(dataRow);
-                _types.Add(dataRow.TypeId, type);
+                type = CreateType(typeId, dataRow);
+                _types.Add(typeId, type);
             }
 
             return (BindableObject)Activator.CreateInstance(type, dataRow);
@@ -45,7 +47,7 @@ namespace Silverlight
         /// <summary>
         /// Emits a public type named by the row's TypeId, with a constructor taking the row.
         /// </summary>
-        private Type CreateType(DataRow dataRow)
+        private Type CreateType(string typeId, DataRow dataRow)
         {
             if (_moduleBuilder == null)
             {
@@ -53,7 +55,7 @@ namespace Silverlight
                 _moduleBuilder = assemblyBuilder.DefineDynamicModule("BindableObjects");
             }
 
-            TypeBuilder typeBuilder = _moduleBuilder.DefineType(dataRow.TypeId, TypeAttributes.Public | TypeAttributes.Class, typeof(BindableObject));
+            TypeBuilder typeBuilder = _moduleBuilder.DefineType(typeId, TypeAttributes.Public | TypeAttributes.Class, typeof(BindableObject));
             ConstructorBuilder constructorBuilder = typeBuilder.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { typeof(DataRow) });
             ILGenerator ilGenerator = constructorBuilder.GetILGenerator();
             ilGenerator.Emit(OpCodes.Ldarg_0);
