@@ -49,15 +49,15 @@ namespace Silverlight.SqlStatementEvaluator
             switch (dataColumn.DataType.FullName)
             {
                 case "System.DateTime":
-                    return DateTime.Parse(value, CultureInfo.InvariantCulture).CompareTo(DateTime.Parse(parameterValue, CultureInfo.InvariantCulture));
+                    return DateTime.Parse(value, CultureInfo.CurrentCulture).CompareTo(DateTime.Parse(parameterValue, CultureInfo.CurrentCulture));
                 case "System.Decimal":
-                    return decimal.Parse(value, CultureInfo.InvariantCulture).CompareTo(decimal.Parse(parameterValue, CultureInfo.InvariantCulture));
+                    return decimal.Parse(value, CultureInfo.CurrentCulture).CompareTo(decimal.Parse(parameterValue, CultureInfo.CurrentCulture));
                 case "System.Double":
-                    return double.Parse(value, CultureInfo.InvariantCulture).CompareTo(double.Parse(parameterValue, CultureInfo.InvariantCulture));
+                    return double.Parse(value, CultureInfo.CurrentCulture).CompareTo(double.Parse(parameterValue, CultureInfo.CurrentCulture));
                 case "System.Int32":
-                    return int.Parse(value, CultureInfo.InvariantCulture).CompareTo(int.Parse(parameterValue, CultureInfo.InvariantCulture));
+                    return int.Parse(value, CultureInfo.CurrentCulture).CompareTo(int.Parse(parameterValue, CultureInfo.CurrentCulture));
                 case "System.Int64":
-                    return long.Parse(value, CultureInfo.InvariantCulture).CompareTo(long.Parse(parameterValue, CultureInfo.InvariantCulture));
+                    return long.Parse(value, CultureInfo.CurrentCulture).CompareTo(long.Parse(parameterValue, CultureInfo.CurrentCulture));
             }
             return null;
         }

@@ -33,45 +33,45 @@ namespace Silverlight.SqlStatementEvaluator
                 throw new InvalidOperationException("Parameter cannot be null for LIKE operation");
             }
             clone[FieldName] = Parameter.ToString();
-            // Both sides are parsed with the invariant culture. Text that does not parse throws
+            // Both sides are parsed with the current culture. Text that does not parse throws
             // FormatException instead of returning false.
             switch (dataColumn.DataType.FullName)
             {
                 case "System.DateTime":
-                    DateTime original = DateTime.Parse(dataRow[FieldName], CultureInfo.InvariantCulture);
-                    DateTime param = DateTime.Parse(clone[FieldName], CultureInfo.InvariantCulture);
+                    DateTime original = DateTime.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    DateTime param = DateTime.Parse(clone[FieldName], CultureInfo.CurrentCulture);
                     if (param < original)
                     {
                         return true;
                     }
                     break;
                 case "System.Decimal":
-                    decimal originalDecimal = decimal.Parse(dataRow[FieldName], CultureInfo.InvariantCulture);
-                    decimal paramDecimal = decimal.Parse(clone[FieldName], CultureInfo.InvariantCulture);
+                    decimal originalDecimal = decimal.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    decimal paramDecimal = decimal.Parse(clone[FieldName], CultureInfo.CurrentCulture);
                     if (paramDecimal < originalDecimal)
                     {
                         return true;
                     }
                     break;
                 case "System.Double":
-                    double originalDouble = double.Parse(dataRow[FieldName], CultureInfo.InvariantCulture);
-                    double paramDouble = double.Parse(clone[FieldName], CultureInfo.InvariantCulture);
+                    double originalDouble = double.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    double paramDouble = double.Parse(clone[FieldName], CultureInfo.CurrentCulture);
                     if (paramDouble < originalDouble)
                     {
                         return true;
                     }
                     break;
                 case "System.Int32":
-                    int originalInt = int.Parse(dataRow[FieldName], CultureInfo.InvariantCulture);
-                    int paramInt = int.Parse(clone[FieldName], CultureInfo.InvariantCulture);
+                    int originalInt = int.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    int paramInt = int.Parse(clone[FieldName], CultureInfo.CurrentCulture);
                     if (paramInt < originalInt)
                     {
                         return true;
                     }
                     break;
                 case "System.Int64":
-                    long originalLong = long.Parse(dataRow[FieldName], CultureInfo.InvariantCulture);
-                    long paramLong = long.Parse(clone[FieldName], CultureInfo.InvariantCulture);
+                    long originalLong = long.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    long paramLong = long.Parse(clone[FieldName], CultureInfo.CurrentCulture);
                     if (paramLong < originalLong)
                     {
                         return true;

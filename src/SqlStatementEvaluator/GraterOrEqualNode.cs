@@ -35,40 +35,40 @@ namespace Silverlight.SqlStatementEvaluator
             switch (dataColumn.DataType.FullName)
             {
                 case "System.DateTime":
-                    DateTime dateTimeColumn = DateTime.Parse(dataRow[FieldName], CultureInfo.InvariantCulture);
-                    DateTime dateTimeValue = DateTime.Parse(dataRowClone[FieldName], CultureInfo.InvariantCulture);
+                    DateTime dateTimeColumn = DateTime.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    DateTime dateTimeValue = DateTime.Parse(dataRowClone[FieldName], CultureInfo.CurrentCulture);
                     if (dateTimeColumn >= dateTimeValue)
                     {
                         return true;
                     }
                     break;
                 case "System.Decimal":
-                    decimal decimalColumn = decimal.Parse(dataRow[FieldName], CultureInfo.InvariantCulture);
-                    decimal decimalValue = decimal.Parse(dataRowClone[FieldName], CultureInfo.InvariantCulture);
+                    decimal decimalColumn = decimal.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    decimal decimalValue = decimal.Parse(dataRowClone[FieldName], CultureInfo.CurrentCulture);
                     if (decimalColumn >= decimalValue)
                     {
                         return true;
                     }
                     break;
                 case "System.Double":
-                    double doubleColumn = double.Parse(dataRow[FieldName], CultureInfo.InvariantCulture);
-                    double doubleValue = double.Parse(dataRowClone[FieldName], CultureInfo.InvariantCulture);
+                    double doubleColumn = double.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    double doubleValue = double.Parse(dataRowClone[FieldName], CultureInfo.CurrentCulture);
                     if (doubleColumn >= doubleValue)
                     {
                         return true;
                     }
                     break;
                 case "System.Int32":
-                    int intColumn = int.Parse(dataRow[FieldName], CultureInfo.InvariantCulture);
-                    int intValue = int.Parse(dataRowClone[FieldName], CultureInfo.InvariantCulture);
+                    int intColumn = int.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    int intValue = int.Parse(dataRowClone[FieldName], CultureInfo.CurrentCulture);
                     if (intColumn >= intValue)
                     {
                         return true;
                     }
                     break;
                 case "System.Int64":
-                    long longColumn = long.Parse(dataRow[FieldName], CultureInfo.InvariantCulture);
-                    long longValue = long.Parse(dataRowClone[FieldName], CultureInfo.InvariantCulture);
+                    long longColumn = long.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    long longValue = long.Parse(dataRowClone[FieldName], CultureInfo.CurrentCulture);
                     if (longColumn >= longValue)
                     {
                         return true;

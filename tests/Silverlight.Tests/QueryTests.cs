@@ -56,6 +56,17 @@ namespace Silverlight.Tests
         }
 
         [Fact]
+        public void ComparesNumbersAndDatesInTheCurrentCulture()
+        {
+            DataSet people = People();
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+
+            Assert.Equal(new[] { "1", "3", "2", "4" }, people.GetDataView(null, "Score, Id", "People", null).Rows.Select(r => r["Id"]));
+            Assert.Equal(new[] { "1", "4", "2", "3" }, people.GetDataView(null, "Born", "People", null).Rows.Select(r => r["Id"]));
+            Assert.Equal(new[] { "1", "3" }, people.GetDataView(null, null, "People", "Score < @0", 5m).Rows.Select(r => r["Id"]));
+        }
+
+        [Fact]
         public void RefusesUnknownColumnsAndMalformedClauses()
         {
             DataSet people = People();
