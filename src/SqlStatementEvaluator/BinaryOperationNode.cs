@@ -59,18 +59,31 @@ namespace Silverlight.SqlStatementEvaluator
             return;
          }
 
-         if (_rightChild is NotNode)
+         // A NOT or AND right child still lacking its operand takes the next node, e.g. the
+         // "c = 3" in "a = 1 OR b = 2 AND c = 3".
+         if (_rightChild is NotNode || _rightChild is AndNode)
          {
             if (!_rightChild.AllLeafsAreAppended)
             {
                _rightChild.Append(expressionTreeNode);
-               AllLeafsAreAppended = true;
+               AllLeafsAreAppended = _rightChild.AllLeafsAreAppended;
                return;
             }
          }
 
          // Reached when both operand slots are already filled.
          throw new InvalidOperationException("Binary operation can have only two child nodes");
+      }
+
+      /// <summary>
+      /// The given operator takes the right operand as its own left one and stands in its place;
+      /// this node is incomplete until that operator is.
+      /// </summary>
+      public void AppendOverRightChild(ExpressionTreeNode expressionTreeNode)
+      {
+         expressionTreeNode.Append(_rightChild);
+         _rightChild = expressionTreeNode;
+         AllLeafsAreAppended = false;
       }
       #endregion Public methods
 

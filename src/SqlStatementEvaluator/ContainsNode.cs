@@ -43,9 +43,9 @@ namespace Silverlight.SqlStatementEvaluator
         {
             this.FieldName = stringPart.FieldName;
             string tmp = stringPart.Parameter.ToString();
-            // Drops the first and last characters, e.g. "%abc%" becomes "abc". A parameter shorter
-            // than two characters throws here.
-            this.Parameter = tmp.Substring(1, tmp.Length - 2);
+            // Drops the first and last characters, e.g. "%abc%" becomes "abc". A lone "%" leaves
+            // an empty text, which every non-null value contains.
+            this.Parameter = tmp.Substring(1, Math.Max(0, tmp.Length - 2));
         }
     }
 }

@@ -10,6 +10,12 @@ namespace Silverlight.SqlStatementEvaluator
     {
         private ExpressionTreeNode _rootNode;
 
+        /// <summary>
+        /// The OR that this tree put over its root, as against an OR that came whole from
+        /// brackets.
+        /// </summary>
+        private ExpressionTreeNode _orNode;
+
         internal ExpressionTreeNode RootNode
         {
             [System.Diagnostics.DebuggerStepThrough]
@@ -46,12 +52,19 @@ namespace Silverlight.SqlStatementEvaluator
                 {
                     // When the root reports all its children present, the new operator becomes
                     // root with the old root as its first child, so each later operator wraps
-                    // everything built so far.
+                    // everything built so far. AND binds tighter than OR, so an AND after this
+                    // tree's own OR takes only that OR's right operand.
                     if (_rootNode.AllLeafsAreAppended)
                     {
+                        if (treeNode is AndNode && _rootNode == _orNode)
+                        {
+                            ((BinaryOperationNode)_rootNode).AppendOverRightChild(treeNode);
+                            return;
+                        }
                         var leaf = _rootNode;
                         _rootNode = treeNode;
                         _rootNode.Append(leaf);
+                        _orNode = treeNode as OrNode;
                     }
                     else
                     {

@@ -35,9 +35,11 @@ namespace Silverlight.Tests
         [InlineData("Name like @0", "3", "%LA")]
         [InlineData("Name LIKE @0", "2 4", "%ob%")]
         [InlineData("Name LIKE @0", "2", "BOB")]
+        [InlineData("Name LIKE @0", "1 2 3 4", "%")]
         [InlineData("Score = @0 AND NOT Name = @1", "4", 10, "bob")]
         [InlineData("(Id = @0 OR Id = @1) AND Score > @2", "2", 1, 2, 5)]
         [InlineData("Name = @0 OR (Id > @1 AND Id < @2)", "1 3", "ann", 2, 4)]
+        [InlineData("Id = @0 OR Id = @1 AND Score > @2", "1 2", 1, 2, 5)]
         public void FiltersByTheWhereClause(string where, string expectedIds, params object[] parameters)
         {
             DataView view = People().GetDataView(null, null, "People", where, parameters);
