@@ -96,12 +96,12 @@ namespace Silverlight
 
          set
          {
-            // The setter requires a minOccurs attribute; the public constructors always add one, a
-            // wrapped schema may lack it.
+            // A wrapped schema may lack minOccurs, as a server's required column does; it is added
+            // then.
             if( value )
-               _schema.Attribute( "minOccurs" ).Value = "0";
+               _schema.SetAttributeValue( "minOccurs", "0" );
             else
-               _schema.Attribute( "minOccurs" ).Value = "1";
+               _schema.SetAttributeValue( "minOccurs", "1" );
          }
       }
 
@@ -258,8 +258,8 @@ namespace Silverlight
                // is removed instead.
                if( string.IsNullOrEmpty( value ) )
                   return;
-               defaultValue = new XAttribute( "default", value );
-               _schema.Add( defaultValue );
+               // A wrapped schema may hold an empty default attribute, which is set in place.
+               _schema.SetAttributeValue( "default", value );
             }
             else
             {

@@ -48,11 +48,15 @@ namespace Silverlight
       {
          if( dataColumn == null) throw new ArgumentNullException("dataColumn");
          // An unnamed column is named by its position, e.g. the third column added becomes
-         // "Column3"; existing names are not checked for a clash.
+         // "Column3", or by the next number that no column holds.
          if (string.IsNullOrEmpty(dataColumn.ColumnName))
-            dataColumn.ColumnName = "Column" + (this.Count + 1);
-         // Index equals Count before the add, so it is the column's position; Remove leaves the
-         // Index of other columns as it is.
+         {
+            int columnNumber = this.Count + 1;
+            while( this["Column" + columnNumber] != null ) columnNumber++;
+            dataColumn.ColumnName = "Column" + columnNumber;
+         }
+         // Index equals Count before the add, so it is the column's position; Remove moves the
+         // columns after a removed one up.
          dataColumn.Index = Count;
          // Subscribed before the add event is raised, so later changes on this column are
          // forwarded too.
@@ -77,7 +81,9 @@ namespace Silverlight
          // The event is raised before the column is removed, so handlers still find it in the
          // collection.
          OnSchemaChanged(dataSetEventArgs);
+         dataColumn.SchemaChanged -= new EventHandler<DataSetEventArgs>( DataColumn_SchemaChanged );
          base.Remove(dataColumn);
+         for( int i = 0; i < Count; i++ ) this[i].Index = i;
       }
       #endregion Public methods
 

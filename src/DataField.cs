@@ -14,7 +14,6 @@ namespace Silverlight
         private DataColumn _column;
         private string _currentValue;
         private string _fieldError;
-        private int _index;
         private bool _inEditMode;
         private string _originalValue;
         private string _proposedValue;
@@ -36,7 +35,6 @@ namespace Silverlight
                 throw new ArgumentNullException("dataRow");
             }
 
-            _index = index;
             _column = dataRow.Table.Columns[index];
             _type = _column.DataType;
             _state = DataFieldState.Unchanged;
@@ -76,14 +74,6 @@ namespace Silverlight
             get
             {
                 return _fieldError != null;
-            }
-        }
-
-        internal int Index
-        {
-            get
-            {
-                return _index;
             }
         }
 

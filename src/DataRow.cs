@@ -481,9 +481,11 @@ namespace Silverlight
             table.Rows.Add(newRow);
 
             newRow._inEditMode = _inEditMode;
-            newRow._lastEditedDataField = _lastEditedDataField;
-            // This assigns the same collection instance, so both rows hold one error list.
-            newRow._rowErrors = _rowErrors;
+            // The copy points at its own fields: the one at the last edited field's position, and
+            // those in error.
+            int lastEditedIndex = _fields.IndexOf(_lastEditedDataField);
+            newRow._lastEditedDataField = lastEditedIndex < 0 ? null : newRow._fields[lastEditedIndex];
+            newRow.RecalculateErrors();
             newRow._state = _state;
             newRow._rowVersion = _rowVersion;
         }
@@ -942,7 +944,7 @@ namespace Silverlight
                 {
                     // When editing moves to a different field, any edit still pending on the
                     // previous field is ended first.
-                    if (_lastEditedDataField.Index != dataField.Index)
+                    if (_lastEditedDataField != dataField)
                     {
                         if (_lastEditedDataField.InEditMode)
                         {

@@ -72,13 +72,12 @@ namespace Silverlight
                 }
             }
 
-            // Index is the position the row is about to take, e.g. 0 for the first row.
-            dataRow.Index = this.Count;
-
-            // Only a table-owned collection commits pending edits and marks the row Added/Current;
-            // the selected-rows list leaves the row's state alone.
+            // Only a table-owned collection gives the row its position, e.g. 0 for the first row,
+            // commits pending edits and marks the row Added/Current; the selected-rows list leaves
+            // the row's index and state alone.
             if (this._ownerIsDataTable)
             {
+                dataRow.Index = this.Count;
                 dataRow.EndEdit();
                 dataRow.State = DataRowState.Added;
                 dataRow.RowVersion = DataRowVersion.Current;

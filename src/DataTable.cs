@@ -221,7 +221,8 @@ namespace Silverlight
             }
             else
             {
-                newDataTable.TableName = TableName;
+                // Set past the TableName check, so an unnamed table clones unnamed.
+                newDataTable.RenameSchema(TableName);
             }
             for (var i = 0; i < _columns.Count; i++)
             {

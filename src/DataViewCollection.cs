@@ -58,7 +58,12 @@ namespace Silverlight
       {
          if( dataView == null ) throw new ArgumentNullException("dataView");
          if (string.IsNullOrEmpty(dataView.ViewName))
-            dataView.ViewName = "View" + (Count + 1);
+         {
+            // Named by position, or by the next number that no view holds.
+            int viewNumber = Count + 1;
+            while (this["View" + viewNumber] != null) viewNumber++;
+            dataView.ViewName = "View" + viewNumber;
+         }
          dataView.MasterDataRowCollectionRequest += new EventHandler<DataSetEventArgs>( DataView_MasterDataRowRequest );
          dataView.PropertyChanged += new PropertyChangedEventHandler( DataView_PropertyChanged );
          base.Add( dataView );

@@ -52,6 +52,8 @@ namespace Silverlight.Tests
             Assert.Equal("Price", field.ColumnName);
             Assert.NotNull(field.FieldError);
             Assert.True(row.HasErrors && shop.Tables["Lines"].HasErrors && shop.HasErrors);
+            shop.ToXml(true);
+            Assert.Same(field, Assert.Single(row.RowErrors));
             row["Price"] = "2";
             Assert.Empty(row.RowErrors);
             Assert.True(row.HasNoErrors && shop.Tables["Lines"].HasNoErrors && shop.HasNoErrors);
@@ -83,6 +85,9 @@ namespace Silverlight.Tests
             Assert.Equal(new[] { "OrderId", "Price", "Quantity" }, lines.Rows[2].ItemArray.Select(f => f.ColumnName));
             lines.Rows[2]["Quantity"] = "x";
             Assert.Equal("Quantity", Assert.Single(lines.Rows[2].RowErrors).ColumnName);
+            lines.Columns.Add(new DataColumn("Note"));
+            lines.Rows[2]["Note"] = "n";
+            Assert.Equal("x", lines.Rows[2]["Quantity", DataRowVersion.Current]);
             lines.Columns["Price"].DataType = typeof(int);
             Assert.Equal(new[] { true, false, true }, lines.Rows.Select(r => r.ItemArray["Price"].HasError));
 
@@ -90,6 +95,7 @@ namespace Silverlight.Tests
             Assert.Equal("CopyOfLines", copy.TableName);
             Assert.Equal(new[] { "2.25", "x" }, new[] { copy.Rows[2]["Price"], copy.Rows[2]["Quantity"] });
             Assert.Empty(lines.Clone(false).Rows);
+            Assert.Equal("", new DataTable().Clone(false).TableName);
             DataSet shopCopy = shop.Copy();
             Assert.Equal(2, shopCopy.Tables["Orders"].Rows.Count);
             Assert.Empty(shop.Clone().Tables["Orders"].Rows);

@@ -36,6 +36,9 @@ namespace Silverlight.Tests
             Assert.Equal("none", row["Note"]);
             Assert.Equal("Remark", orders.Columns["Note"].Caption);
             Assert.Same(orders, shop["ORDERS"]);
+            DataView removed = shop.GetDataView(null, null, "Orders", null);
+            shop.GetDataView(null, null, "Orders", null);
+            shop.Remove(removed);
             DataView view = shop.GetDataView(null, null, "Lines", null);
             Assert.Same(view, shop[view.ViewName]);
             Assert.Equal(3, view.Rows.Count);
@@ -78,7 +81,7 @@ namespace Silverlight.Tests
             var server = new System.Data.DataSet("Shop");
             System.Data.DataTable orders = server.Tables.Add("Orders");
             orders.Columns.Add("Id", typeof(int));
-            orders.Columns.Add("Customer", typeof(string));
+            orders.Columns.Add("Customer", typeof(string)).AllowDBNull = false;
             System.Data.DataTable lines = server.Tables.Add("Lines");
             lines.Columns.Add("OrderId", typeof(int));
             lines.Columns.Add("Product", typeof(string));
@@ -97,6 +100,9 @@ namespace Silverlight.Tests
             Assert.Equal(new[] { "1 Ann", "2 Bob" }, shop.Tables["Orders"].Rows.Select(r => r["Id"] + " " + r["Customer"]));
             Assert.Equal("Pen", shop.Tables["Lines"].Rows[0]["Product"]);
             Assert.False(shop.HasChanges);
+            Assert.False(shop.Tables["Orders"].Columns["Customer"].AllowDBNull);
+            shop.Tables["Orders"].Columns["Customer"].AllowDBNull = true;
+            Assert.True(shop.Tables["Orders"].Columns["Customer"].AllowDBNull);
             DataRelation relation = Assert.Single(shop.Relations);
             Assert.Equal("OrderLines Orders.Id Lines.OrderId", relation.RelationName + " " + relation.ParentTableName + "." + relation.PrimaryKey[0].ColumnName + " " + relation.ChildTableName + "." + relation.ForeignKey[0].ColumnName);
         }
