@@ -112,11 +112,11 @@ namespace Silverlight
      {
         get 
         {
-           XAttribute Caption = _schema.Attribute( msdata + "Caption" );
-           if( Caption == null )
+           XAttribute caption = _schema.Attribute( msdata + "Caption" );
+           if( caption == null )
               return null;
            else
-              return Caption.Value;
+              return caption.Value;
         }
 
         set 
@@ -124,8 +124,8 @@ namespace Silverlight
            // Null or empty is ignored, so the caption cannot be cleared through this setter.
            if( !string.IsNullOrEmpty( value ) )
            {
-              XAttribute Caption = _schema.Attribute( msdata + "Caption" );
-              if( Caption == null )
+              XAttribute caption = _schema.Attribute( msdata + "Caption" );
+              if( caption == null )
                  _schema.Add( new XAttribute( msdata + "Caption", value ) );
               else
                  _schema.Attribute( msdata + "Caption" ).Value = value;

@@ -998,11 +998,11 @@ namespace Silverlight
                 select Element;
             foreach (var dataRelation in query)
             {
-                var query2 =
+                var childViews =
                     from Element in _views
                     where Element.Table.TableName == dataRelation.ChildTableName
                     select Element;
-                foreach (var dataView in query2)
+                foreach (var dataView in childViews)
                 {
                     dataView.From();
                     dataView.Where();

@@ -413,9 +413,9 @@ namespace Silverlight
             }
         }
 
-        private void RenameSchema(string dataSetName)
+        private void RenameSchema(string tableName)
         {
-            _schema.Attribute("name").Value = dataSetName;
+            _schema.Attribute("name").Value = tableName;
         }
 
         internal void SetChildRows(bool value)

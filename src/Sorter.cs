@@ -109,9 +109,9 @@ namespace Silverlight
             // order as orderedRows.
             for (int i = orderedRows.Count - 1; i >= 0; i--)
             {
-                DataRow orderdRow = orderedRows[i];
-                orderedRows.Remove(orderdRow);
-                rows.Insert(0, orderdRow);
+                DataRow orderedRow = orderedRows[i];
+                orderedRows.Remove(orderedRow);
+                rows.Insert(0, orderedRow);
             }
         }
 

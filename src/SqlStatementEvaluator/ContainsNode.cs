@@ -42,10 +42,10 @@ namespace Silverlight.SqlStatementEvaluator
         public override void ProcessStringPart(StringPart stringPart)
         {
             this.FieldName = stringPart.FieldName;
-            string tmp = stringPart.Parameter.ToString();
+            string pattern = stringPart.Parameter.ToString();
             // Drops the first and last characters, e.g. "%abc%" becomes "abc". A lone "%" leaves
             // an empty text, which every non-null value contains.
-            this.Parameter = tmp.Substring(1, Math.Max(0, tmp.Length - 2));
+            this.Parameter = pattern.Substring(1, Math.Max(0, pattern.Length - 2));
         }
     }
 }

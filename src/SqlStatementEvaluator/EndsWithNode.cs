@@ -41,10 +41,10 @@ namespace Silverlight.SqlStatementEvaluator
         public override void ProcessStringPart(StringPart stringPart)
         {
             this.FieldName = stringPart.FieldName;
-            string tmp = stringPart.Parameter.ToString();
+            string pattern = stringPart.Parameter.ToString();
             // Drops the first character, e.g. "%abc" becomes "abc". An empty parameter throws
             // here.
-            this.Parameter = tmp.Substring(1);
+            this.Parameter = pattern.Substring(1);
         }
     }
 }

@@ -61,9 +61,9 @@ namespace Silverlight.SqlStatementEvaluator
                             ((BinaryOperationNode)_rootNode).AppendOverRightChild(treeNode);
                             return;
                         }
-                        var leaf = _rootNode;
+                        var oldRootNode = _rootNode;
                         _rootNode = treeNode;
-                        _rootNode.Append(leaf);
+                        _rootNode.Append(oldRootNode);
                         _orNode = treeNode as OrNode;
                     }
                     else

@@ -109,9 +109,9 @@ namespace Silverlight.SqlStatementEvaluator
                   {
                      if (stringPart.Parameter.ToString().EndsWith("%", StringComparison.Ordinal))
                      {
-                        ExpressionTreeNode ContainsNode = new ContainsNode();
-                        ContainsNode.ProcessStringPart(stringPart);
-                        _expressionTree.Append(ContainsNode);
+                        ExpressionTreeNode containsNode = new ContainsNode();
+                        containsNode.ProcessStringPart(stringPart);
+                        _expressionTree.Append(containsNode);
                      }
                      else
                      {

@@ -41,10 +41,10 @@ namespace Silverlight.SqlStatementEvaluator
         public override void ProcessStringPart(StringPart stringPart)
         {
             this.FieldName = stringPart.FieldName;
-            string tmp = stringPart.Parameter.ToString();
+            string pattern = stringPart.Parameter.ToString();
             // Drops the last character, e.g. "abc%" becomes "abc". A one-character parameter
             // leaves an empty prefix, which matches every non-null value.
-            this.Parameter = tmp.Substring(0, tmp.Length - 1);
+            this.Parameter = pattern.Substring(0, pattern.Length - 1);
         }
     }
 }

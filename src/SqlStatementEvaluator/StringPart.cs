@@ -16,7 +16,7 @@ namespace Silverlight.SqlStatementEvaluator
         private SqlStatementPartEnum _sqlStatementPart;
         private StringPartType _type;
         private object _parameter;
-        private StringBuilder _valueIndex;
+        private StringBuilder _parameterIndex;
 
         public StringPart(SqlStatementPartEnum sqlStatementPart)
         {
@@ -24,7 +24,7 @@ namespace Silverlight.SqlStatementEvaluator
             _fieldName = new StringBuilder();
             _nextPartText = new StringBuilder();
             _comparison = new StringBuilder();
-            _valueIndex = new StringBuilder();
+            _parameterIndex = new StringBuilder();
             _sqlStatementPart = sqlStatementPart;
         }
 
@@ -88,7 +88,7 @@ namespace Silverlight.SqlStatementEvaluator
                                     }
                                     break;
                                 case CurrentPropertyEnum.ParameterIndex:
-                                    if (_valueIndex.Length > 0)
+                                    if (_parameterIndex.Length > 0)
                                     {
                                         Ready = true;
                                     }
@@ -313,7 +313,7 @@ namespace Silverlight.SqlStatementEvaluator
                                     {
                                         throw new InvalidOperationException("ParameterIndex contains non-digit character: " + value);
                                     }
-                                    _valueIndex.Append(value);
+                                    _parameterIndex.Append(value);
                                     break;
                             }
                             break;
@@ -371,11 +371,11 @@ namespace Silverlight.SqlStatementEvaluator
             [System.Diagnostics.DebuggerStepThrough]
             get
             {
-                if (_valueIndex.Length == 0)
+                if (_parameterIndex.Length == 0)
                 {
                     return -1;
                 }
-                return int.Parse(_valueIndex.ToString(), CultureInfo.InvariantCulture);
+                return int.Parse(_parameterIndex.ToString(), CultureInfo.InvariantCulture);
             }
         }
 
@@ -610,14 +610,14 @@ namespace Silverlight.SqlStatementEvaluator
     /// </summary>
     internal class CharacterProvider
     {
-        private int _lengh;
+        private int _length;
         private int _position;
         private string _text;
 
         public CharacterProvider(string text)
         {
             _text = text.ToUpper(CultureInfo.InvariantCulture);
-            _lengh = _text.Length;
+            _length = _text.Length;
         }
 
         public char Character
@@ -627,7 +627,7 @@ namespace Silverlight.SqlStatementEvaluator
             {
                 // Past the end it returns '\0' as an end marker; MoveNext keeps advancing without
                 // limit.
-                if (!(_position < _lengh))
+                if (!(_position < _length))
                 {
                     return '\0';
                 }
