@@ -249,11 +249,11 @@ namespace Silverlight
                 {
                     hashCode = -1 * hashCode;
 
-                    return "T0" + hashCode.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    return "T0" + hashCode.ToString(CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    return "T1" + hashCode.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    return "T1" + hashCode.ToString(CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -756,7 +756,7 @@ namespace Silverlight
 
             if (compressed)
             {
-                result = new XElement("_" + tablePosition.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                result = new XElement("_" + tablePosition.ToString(CultureInfo.InvariantCulture));
             }
             else
             {
@@ -773,7 +773,7 @@ namespace Silverlight
                 {
                     if (compressed)
                     {
-                        tableColumn = new XElement("_" + i.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        tableColumn = new XElement("_" + i.ToString(CultureInfo.InvariantCulture));
                     }
                     else
                     {

@@ -69,7 +69,7 @@ namespace Silverlight
          base.Add( dataView );
          // A view that already has errors is reported at once, after it is in the collection, so
          // listeners need not wait for a later change.
-         if (dataView.HasErrors == true)
+         if (dataView.HasErrors)
             DataView_PropertyChanged(dataView, new PropertyChangedEventArgs("HasErrors"));
          return dataView;
       }

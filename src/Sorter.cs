@@ -25,7 +25,7 @@ namespace Silverlight
                 return;
             }
 
-            StringAnalizer orderByStringAnalizer = new StringAnalizer(orderByClosure, SqlStatementEvaluator.SqlStatementPartEnum.OrderBy);
+            StringAnalizer orderByStringAnalizer = new StringAnalizer(orderByClosure, SqlStatementPartEnum.OrderBy);
 
             Collection<StringPart> orderByItems = orderByStringAnalizer.Analize();
 
@@ -206,8 +206,8 @@ namespace Silverlight
                     }
 
                 case "Byte":
-                    byte byte1 = Byte.Parse(value1, System.Globalization.CultureInfo.CurrentCulture);
-                    byte byte2 = Byte.Parse(value2, System.Globalization.CultureInfo.CurrentCulture);
+                    byte byte1 = Byte.Parse(value1, CultureInfo.CurrentCulture);
+                    byte byte2 = Byte.Parse(value2, CultureInfo.CurrentCulture);
 
                     if (byte1 == byte2)
                     {
@@ -240,8 +240,8 @@ namespace Silverlight
                     }
 
                 case "DateTime":
-                    DateTime dateTime1 = DateTime.Parse(value1, System.Globalization.CultureInfo.CurrentCulture);
-                    DateTime dateTime2 = DateTime.Parse(value2, System.Globalization.CultureInfo.CurrentCulture);
+                    DateTime dateTime1 = DateTime.Parse(value1, CultureInfo.CurrentCulture);
+                    DateTime dateTime2 = DateTime.Parse(value2, CultureInfo.CurrentCulture);
 
                     if (dateTime1 == dateTime2)
                     {
@@ -274,8 +274,8 @@ namespace Silverlight
                     }
 
                 case "Decimal":
-                    decimal decimal1 = Decimal.Parse(value1, System.Globalization.CultureInfo.CurrentCulture);
-                    decimal decimal2 = Decimal.Parse(value2, System.Globalization.CultureInfo.CurrentCulture);
+                    decimal decimal1 = Decimal.Parse(value1, CultureInfo.CurrentCulture);
+                    decimal decimal2 = Decimal.Parse(value2, CultureInfo.CurrentCulture);
 
                     if (decimal1 == decimal2)
                     {
@@ -308,8 +308,8 @@ namespace Silverlight
                     }
 
                 case "Double":
-                    double double1 = Double.Parse(value1, System.Globalization.CultureInfo.CurrentCulture);
-                    double double2 = Double.Parse(value2, System.Globalization.CultureInfo.CurrentCulture);
+                    double double1 = Double.Parse(value1, CultureInfo.CurrentCulture);
+                    double double2 = Double.Parse(value2, CultureInfo.CurrentCulture);
 
                     if (double1 == double2)
                     {
@@ -341,8 +341,8 @@ namespace Silverlight
                         }
                     }
                 case "Int16":
-                    short int16_1 = Int16.Parse(value1, System.Globalization.CultureInfo.CurrentCulture);
-                    short int16_2 = Int16.Parse(value2, System.Globalization.CultureInfo.CurrentCulture);
+                    short int16_1 = Int16.Parse(value1, CultureInfo.CurrentCulture);
+                    short int16_2 = Int16.Parse(value2, CultureInfo.CurrentCulture);
 
                     if (int16_1 == int16_2)
                     {
@@ -375,8 +375,8 @@ namespace Silverlight
                     }
 
                 case "Int32":
-                    int int32_1 = Int32.Parse(value1, System.Globalization.CultureInfo.CurrentCulture);
-                    int int32_2 = Int32.Parse(value2, System.Globalization.CultureInfo.CurrentCulture);
+                    int int32_1 = Int32.Parse(value1, CultureInfo.CurrentCulture);
+                    int int32_2 = Int32.Parse(value2, CultureInfo.CurrentCulture);
 
                     if (int32_1 == int32_2)
                     {
@@ -409,8 +409,8 @@ namespace Silverlight
                     }
 
                 case "Int64":
-                    long int64_1 = Int64.Parse(value1, System.Globalization.CultureInfo.CurrentCulture);
-                    long int64_2 = Int64.Parse(value2, System.Globalization.CultureInfo.CurrentCulture);
+                    long int64_1 = Int64.Parse(value1, CultureInfo.CurrentCulture);
+                    long int64_2 = Int64.Parse(value2, CultureInfo.CurrentCulture);
 
                     if (int64_1 == int64_2)
                     {

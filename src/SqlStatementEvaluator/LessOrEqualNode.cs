@@ -41,8 +41,8 @@ namespace Silverlight.SqlStatementEvaluator
             switch (dataColumn.DataType.FullName)
             {
                 case "System.DateTime":
-                    DateTime dateTime1 = DateTime.Parse(dataRow[FieldName], System.Globalization.CultureInfo.CurrentCulture);
-                    DateTime dateTime2 = DateTime.Parse(newDataRow[FieldName], System.Globalization.CultureInfo.CurrentCulture);
+                    DateTime dateTime1 = DateTime.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    DateTime dateTime2 = DateTime.Parse(newDataRow[FieldName], CultureInfo.CurrentCulture);
 
                     if (dateTime1 <= dateTime2)
                     {
@@ -52,8 +52,8 @@ namespace Silverlight.SqlStatementEvaluator
                     break;
 
                 case "System.Decimal":
-                    decimal decimal1 = Decimal.Parse(dataRow[FieldName], System.Globalization.CultureInfo.CurrentCulture);
-                    decimal decimal2 = Decimal.Parse(newDataRow[FieldName], System.Globalization.CultureInfo.CurrentCulture);
+                    decimal decimal1 = Decimal.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    decimal decimal2 = Decimal.Parse(newDataRow[FieldName], CultureInfo.CurrentCulture);
 
                     if (decimal1 <= decimal2)
                     {
@@ -63,8 +63,8 @@ namespace Silverlight.SqlStatementEvaluator
                     break;
 
                 case "System.Double":
-                    double double1 = Double.Parse(dataRow[FieldName], System.Globalization.CultureInfo.CurrentCulture);
-                    double double2 = Double.Parse(newDataRow[FieldName], System.Globalization.CultureInfo.CurrentCulture);
+                    double double1 = Double.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    double double2 = Double.Parse(newDataRow[FieldName], CultureInfo.CurrentCulture);
 
                     if (double1 <= double2)
                     {
@@ -74,8 +74,8 @@ namespace Silverlight.SqlStatementEvaluator
                     break;
 
                 case "System.Int32":
-                    int int32_1 = Int32.Parse(dataRow[FieldName], System.Globalization.CultureInfo.CurrentCulture);
-                    int int32_2 = Int32.Parse(newDataRow[FieldName], System.Globalization.CultureInfo.CurrentCulture);
+                    int int32_1 = Int32.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    int int32_2 = Int32.Parse(newDataRow[FieldName], CultureInfo.CurrentCulture);
 
                     if (int32_1 <= int32_2)
                     {
@@ -85,8 +85,8 @@ namespace Silverlight.SqlStatementEvaluator
                     break;
 
                 case "System.Int64":
-                    long int64_1 = Int64.Parse(dataRow[FieldName], System.Globalization.CultureInfo.CurrentCulture);
-                    long int64_2 = Int64.Parse(newDataRow[FieldName], System.Globalization.CultureInfo.CurrentCulture);
+                    long int64_1 = Int64.Parse(dataRow[FieldName], CultureInfo.CurrentCulture);
+                    long int64_2 = Int64.Parse(newDataRow[FieldName], CultureInfo.CurrentCulture);
 
                     if (int64_1 <= int64_2)
                     {

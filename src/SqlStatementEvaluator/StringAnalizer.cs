@@ -68,7 +68,7 @@ namespace Silverlight.SqlStatementEvaluator
       }
       // After the last character, a part never stored is added only if it has gathered field name
       // text; it is marked Ready first.
-      if ((!stringPart.AddedToCollection & stringPart.FieldName.Length > 0))
+      if (!stringPart.AddedToCollection & stringPart.FieldName.Length > 0)
       {
         stringPart.Ready = true;
         AddToCollection(ref stringPart);
